@@ -479,4 +479,12 @@ namespace AlarmCenter.PelleLia
 		}
 
 	}
+
+	/// <summary>
+	/// A console control; BindHideExpression reads its hide expression.
+	/// </summary>
+	public interface IGWControl
+	{
+		string HideExpression { get; }
+	}
 }

@@ -1022,4 +1022,13 @@ namespace AlarmCenter.PelleLia
             }
         }
     }
+
+    /// <summary>
+    /// 按钮样式：NormalStyle为普通按钮；EmptyStyle为空容器按钮，用于包含其它任何控件。
+    /// </summary>
+    public enum GWButtonStyle
+    {
+        NormalStyle,
+        EmptyStyle
+    }
 }

@@ -343,4 +343,15 @@ namespace AlarmCenter.PelleLia
 			return InternalValue.ToString();
 		}
 	}
+
+	/// <summary>
+	/// The display format of GWDatetimePicker; Custom uses CustomFormat.
+	/// </summary>
+	public enum DateTimePickerFormat
+	{
+		Long,
+		Short,
+		Time,
+		Custom
+	}
 }

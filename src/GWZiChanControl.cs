@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Data;
 using AlarmCenter.Core;
 using System.IO;
+using ICSharpCode.Core;
 
 namespace AlarmCenter.PelleLia
 {
@@ -281,4 +282,38 @@ namespace AlarmCenter.PelleLia
         }
     }
 
+
+    /// <summary>
+    /// 资产是否需要进行维护: true when no days are left until the next maintenance (m_ZCDay 0 or
+    /// fewer).
+    /// </summary>
+    public class ZiChanWeiHuConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return System.Convert.ToInt32(value) <= 0;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// The window of one asset. Its GWZiChanControl shows its own title bar, which drags the
+    /// window, and its own close button, so the window has no border and takes the control's size.
+    /// </summary>
+    public class GWZiChanWindow : Window
+    {
+        public GWZiChanWindow(string ziChanID)
+        {
+            Title = GWZiChanControl.sAssetWinTitle;
+            WindowStyle = WindowStyle.None;
+            ResizeMode = ResizeMode.NoResize;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            Content = new GWZiChanControl { ZiChanID = ziChanID };
+        }
+    }
 }

@@ -872,4 +872,13 @@ namespace AlarmCenter.PelleLia
             throw new NotSupportedException();
         }
     }
+
+    /// <summary>
+    /// Style1为正常和报警图片交替闪烁；Style2为仅报警图片闪烁。
+    /// </summary>
+    public enum Style2Alarm
+    {
+        Style1,
+        Style2
+    }
 }
