@@ -76,11 +76,10 @@ namespace AlarmCenter.PelleLia
                 return;
             }
             // This only checks that at least one value was given. The casts below assume that msg
-            // and wParam are both set, and lParam is never passed on; 0 is always sent in its
-            // place.
+            // and wParam are both set; 0 is sent when no lParam was given.
             if (msg != null || wParam != null || lParam != null)
             {
-                IntPtr res = SendMessage(wnd, (int)msg, new IntPtr((int)wParam), new IntPtr(0));
+                IntPtr res = SendMessage(wnd, (int)msg, new IntPtr((int)wParam), new IntPtr(lParam ?? 0));
                 long lres = res.ToInt64();
             }
         }

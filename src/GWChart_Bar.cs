@@ -166,9 +166,7 @@ namespace AlarmCenter.PelleLia
             // on an actual value change.
             if (control != null && e.NewValue != e.OldValue)
             {
-                // The property registered here is the one from GWControlBase, not this class's own
-                // HideExpressionProperty. GWChart_Bar derives from ProgressBar, not GWControlBase.
-                GWControlStatic.BindingBrireraExpression(control, control.HideExpression, GWControlBase.HideExpressionProperty);
+                GWControlStatic.BindingBrireraExpression(control, control.HideExpression, GWChart_Bar.HideExpressionProperty);
                 GWControlStatic.BindHideExpression(control, control.HideExpr);
             }
         }

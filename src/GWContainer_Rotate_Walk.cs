@@ -265,7 +265,7 @@ namespace AlarmCenter.PelleLia
         {
             if (sender is GWContainer_Rotate_Walk container)
             {
-                GWControlStatic.BindingBrireraExpression(container, container.WalkExpression, RotateExpressionProperty);
+                GWControlStatic.BindingBrireraExpression(container, container.WalkExpression, WalkExpressionProperty);
                 container.WalkExpr.Expression = arg.NewValue.ToString();
                 container.WalkExpr.Evaluate();
             }

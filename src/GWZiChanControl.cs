@@ -220,9 +220,12 @@ namespace AlarmCenter.PelleLia
             }
         }
 
+        /// <summary>
+        /// The template binds the asset's values two-way to the row of dt, so dt holds the edits.
+        /// </summary>
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            
+            DataCenter.DataCenter.db_proxy.UpdateTable(dt);
         }
 
        
