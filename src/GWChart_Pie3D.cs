@@ -617,5 +617,24 @@ namespace AlarmCenter.PelleLia
             throw new NotImplementedException();
         }
     }
+
+    /// <summary>
+    /// Places the template's camera 60 units back from the pie's centre along the look direction,
+    /// so that it sees the whole pie (radius 20) from any LookDirection.
+    /// </summary>
+    public class LookDirectionPositionConverter : IValueConverter
+    {
+        object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            Vector3D direction = (Vector3D)value;
+            direction.Normalize();
+            return (Point3D)(direction * -60);
+        }
+
+        object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
     #endregion
 }
