@@ -22,7 +22,7 @@ namespace ExpressionEvaluation
 
         readonly bool live;
         readonly List<INotifyPropertyChanged> listened = new List<INotifyPropertyChanged>();
-        readonly ExpressionEvaluator evaluator = new ExpressionEvaluator { CultureInfoForNumberParsing = CultureInfo.InvariantCulture };
+        readonly ExpressionEvaluator evaluator = new ExpressionEvaluator();
         string expression;
         object result;
 
@@ -115,7 +115,9 @@ namespace ExpressionEvaluation
                     if (!hasPoint || !equip.YCItemDict.TryGetValue(point, out yc))
                         return null;
                     item = yc;
-                    return yc.m_YCValue.ToString("R", CultureInfo.InvariantCulture);
+                    // A whole value keeps a decimal point, so that it stays a double: 60 / 100 is 0.6.
+                    string value = yc.m_YCValue.ToString("R", CultureInfo.InvariantCulture);
+                    return value.IndexOfAny(new[] { '.', 'E' }) < 0 ? value + ".0" : value;
                 case 'X':
                     myProxy_YXItem yx;
                     if (!hasPoint || !equip.YXItemDict.TryGetValue(point, out yx))
