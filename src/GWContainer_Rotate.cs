@@ -44,8 +44,7 @@ namespace AlarmCenter.PelleLia
             if (ctrl != null)
             {
                 GWControlStatic.BindingBrireraExpression(ctrl, ctrl.RotateExpression, RotateExpressionProperty);
-                // NewValue is null if the property is cleared, and ToString would then throw.
-                ctrl.RotateExpr.Expression = arg.NewValue.ToString();
+                ctrl.RotateExpr.Expression = ctrl.RotateExpression;
                 ctrl.RotateExpr.Evaluate();
             }
         }

@@ -45,7 +45,7 @@ namespace AlarmCenter.PelleLia
                 // evaluator is given the new text and evaluated. The result reaches RotateState
                 // only after Loaded has bound it.
                 GWControlStatic.BindingBrireraExpression(container, container.RotateExpression, RotateExpressionProperty);
-                container.RotateExpr.Expression = arg.NewValue.ToString();
+                container.RotateExpr.Expression = container.RotateExpression;
                 container.RotateExpr.Evaluate();
             }
         }
