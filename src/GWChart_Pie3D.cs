@@ -388,7 +388,6 @@ namespace AlarmCenter.PelleLia
             pieSlice.Model = mainGeometry;
             pieSlice.MouseEnter += pieSlice_MouseEnter;
             pieSlice.MouseLeave += pieSlice_MouseLeave;
-            pieSlice.MouseDown += pieSlice_MouseDown;
             Binding popoutBinding = new Binding("PopOutDistance");
             popoutBinding.Source = this;
             popoutBinding.Mode = BindingMode.OneWay;

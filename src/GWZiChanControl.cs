@@ -222,10 +222,12 @@ namespace AlarmCenter.PelleLia
 
         /// <summary>
         /// The template binds the asset's values two-way to the row of dt, so dt holds the edits.
+        /// With no asset id, or none found, no row was loaded and there is nothing to save.
         /// </summary>
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            DataCenter.DataCenter.db_proxy.UpdateTable(dt);
+            if (dt != null && dt.Rows.Count == 1)
+                DataCenter.DataCenter.db_proxy.UpdateTable(dt);
         }
 
        

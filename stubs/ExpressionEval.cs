@@ -115,9 +115,9 @@ namespace ExpressionEvaluation
                     if (!hasPoint || !equip.YCItemDict.TryGetValue(point, out yc))
                         return null;
                     item = yc;
-                    // A whole value keeps a decimal point, so that it stays a double: 60 / 100 is 0.6.
-                    string value = yc.m_YCValue.ToString("R", CultureInfo.InvariantCulture);
-                    return value.IndexOfAny(new[] { '.', 'E' }) < 0 ? value + ".0" : value;
+                    // Fixed notation, which the evaluator parses (1E-07 it does not), with a decimal
+                    // point, so that a whole value stays a double: 60 / 100 is 0.6.
+                    return yc.m_YCValue.ToString("0.0" + new string('#', 339), CultureInfo.InvariantCulture);
                 case 'X':
                     myProxy_YXItem yx;
                     if (!hasPoint || !equip.YXItemDict.TryGetValue(point, out yx))
