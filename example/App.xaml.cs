@@ -8,7 +8,8 @@ namespace PelleLia.Example
 {
     /// <summary>
     /// The host's part: the server connection, the database tables, the logged-in user and the
-    /// live items of equipment 1, whose analog points it moves as a server would.
+    /// live items of equipment 1, whose analog points it moves and whose pump it starts and stops
+    /// as a server would.
     /// </summary>
     public partial class App : Application
     {
@@ -51,11 +52,15 @@ namespace PelleLia.Example
             Proxy_DataCenter.EqpItemDict[1] = equip;
             Proxy_DataCenter.ZCItemDict["ZC001"] = new myZCItem { m_ZCDay = 0 };
 
+            int ticks = 0;
             feed.Tick += (sender, args) =>
             {
                 double t = DateTime.Now.TimeOfDay.TotalSeconds;
                 equip.YCItemDict[1].m_YCValue = Math.Round(28 + 5 * Math.Sin(t / 5), 1);
                 equip.YCItemDict[2].m_YCValue = (equip.YCItemDict[2].m_YCValue + 5) % 100;
+                // The pump runs and stops by turns, so that each state is seen both ways.
+                if (++ticks % 6 == 0)
+                    equip.YXItemDict[1].m_YXState = !equip.YXItemDict[1].m_YXState;
             };
             feed.Start();
             base.OnStartup(e);
