@@ -20,6 +20,10 @@ namespace ExpressionEvaluation
     {
         static readonly Regex Reference = new Regex(@"\$([CXE])\d*\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\)", RegexOptions.IgnoreCase);
 
+        // Fixed notation, which the evaluator parses (1E-07 it does not), with a decimal point, so
+        // that a whole value stays a double: 60 / 100 is 0.6.
+        static readonly string AnalogFormat = "0.0" + new string('#', 339);
+
         readonly bool live;
         readonly List<INotifyPropertyChanged> listened = new List<INotifyPropertyChanged>();
         readonly ExpressionEvaluator evaluator = new ExpressionEvaluator();
@@ -115,9 +119,7 @@ namespace ExpressionEvaluation
                     if (!hasPoint || !equip.YCItemDict.TryGetValue(point, out yc))
                         return null;
                     item = yc;
-                    // Fixed notation, which the evaluator parses (1E-07 it does not), with a decimal
-                    // point, so that a whole value stays a double: 60 / 100 is 0.6.
-                    return yc.m_YCValue.ToString("0.0" + new string('#', 339), CultureInfo.InvariantCulture);
+                    return yc.m_YCValue.ToString(AnalogFormat, CultureInfo.InvariantCulture);
                 case 'X':
                     myProxy_YXItem yx;
                     if (!hasPoint || !equip.YXItemDict.TryGetValue(point, out yx))
