@@ -75,11 +75,11 @@ namespace AlarmCenter.PelleLia
                 DataCenter.DataCenter.WriteLogFile(result);
                 return;
             }
-            // This only checks that at least one value was given. The casts below assume that msg
-            // and wParam are both set; 0 is sent when no lParam was given.
+            // This only checks that at least one value was given. The cast below assumes that msg
+            // is set; 0 is sent for a wParam or lParam that was not given.
             if (msg != null || wParam != null || lParam != null)
             {
-                IntPtr res = SendMessage(wnd, (int)msg, new IntPtr((int)wParam), new IntPtr(lParam ?? 0));
+                IntPtr res = SendMessage(wnd, (int)msg, new IntPtr(wParam ?? 0), new IntPtr(lParam ?? 0));
                 long lres = res.ToInt64();
             }
         }

@@ -58,7 +58,7 @@ namespace AlarmCenter.PelleLia
         //各部分的颜色值
         public static readonly DependencyProperty PiePartsBrushProperty =
             DependencyProperty.Register("PiePartsBrush", typeof(String), typeof(GWChart_Pie3D),
-            new PropertyMetadata(String.Empty));
+            new PropertyMetadata("Red,Blue,Yellow,DeepSkyBlue,Lime"));
 
         //第一部分和第二部分的颜色
         public static readonly DependencyProperty BrushAProperty =
@@ -191,6 +191,7 @@ namespace AlarmCenter.PelleLia
                 GWControlStatic.BindingBrireraExpression(control, control.PercentAExpression, PercentAExpressionProperty);
                 control.Expr.Expression = control.PercentAExpression;
                 control.Expr.Evaluate();
+                control.BindPercentAExpression();
             }
         }
 
@@ -202,6 +203,7 @@ namespace AlarmCenter.PelleLia
                 GWControlStatic.BindingBrireraExpression(control, control.PiePartsExpression, PiePartsExpressionProperty);
                 control.Expr.Expression = control.PiePartsExpression;
                 control.Expr.Evaluate();
+                control.BindPercentAExpression();
 
             }
         }
@@ -274,16 +276,16 @@ namespace AlarmCenter.PelleLia
 
             if (!string.IsNullOrWhiteSpace(PercentAExpression))//百分比模式
             {
-                CreateSlice(PercentA, 0.0, BrushA.ToString());
+                CreateSlice(PercentA, 0.0, BrushA);
                 // A PercentB of 0 means "the rest of the circle". For example, PercentA 0.2 draws
                 // B as 0.8, starting at 0.2.
                 if (PercentB == 0.0)
                 {
-                    CreateSlice(1 - PercentA, PercentA, BrushB.ToString());
+                    CreateSlice(1 - PercentA, PercentA, BrushB);
                 }
                 else
                 {
-                    CreateSlice(PercentB, PercentA, BrushB.ToString());
+                    CreateSlice(PercentB, PercentA, BrushB);
                 }
             }
             else
@@ -296,8 +298,8 @@ namespace AlarmCenter.PelleLia
                     string PiePartsStr = PieParts.Replace("***", "0");
                     DoubleCollection DC = DCTR.ConvertFrom(PiePartsStr) as DoubleCollection;
                     double SliceTotal = 0.0;
-                    // One brush name is needed per value, in the same order. Brush j pairs with
-                    // value j.
+                    // Brush names pair with the values in the same order. With fewer names than
+                    // values, the names are used again from the first.
                     string[] BrushString = PiePartsBrush.Split(',');
                     //画饼的每一块
                     for (int j = 0; j < DC.Count; j++)
@@ -308,7 +310,7 @@ namespace AlarmCenter.PelleLia
                         // turn. For example, parts 1,1,2 give slices 0.25 from 0, 0.25 from 0.25,
                         // and 0.5 from 0.5. DC.Sum() is recomputed on every pass. A total of 0
                         // gives NaN fractions.
-                        CreateSlice(SlicePercentage, SliceTotal, BrushString[j]);
+                        CreateSlice(SlicePercentage, SliceTotal, (Brush)new BrushConverter().ConvertFrom(BrushString[j % BrushString.Length]));
                         SliceTotal = SliceTotal + SlicePercentage;
                     }
                 }
@@ -322,7 +324,7 @@ namespace AlarmCenter.PelleLia
          *       currentAngle：扇形所占的比例的起始点;
          *       pieBrush:扇形填充的颜色
         ********************************************************/
-        private ModelUIElement3D CreateSlice(double percent, double currentAngle, string pieBrush)
+        private ModelUIElement3D CreateSlice(double percent, double currentAngle, Brush pieBrush)
         {
             double distance = PopOutDistance;
             double radius = 20;
@@ -338,9 +340,7 @@ namespace AlarmCenter.PelleLia
             ModelUIElement3D pieSlice = new ModelUIElement3D();
             GeometryModel3D mainGeometry = new GeometryModel3D();
             DiffuseMaterial DM = new DiffuseMaterial();
-            BrushConverter BC = new BrushConverter();
-            SolidColorBrush MyBrush = BC.ConvertFrom(pieBrush) as SolidColorBrush;
-            DM.Brush = MyBrush;
+            DM.Brush = pieBrush;
             mainGeometry.Material = DM;
             MeshGeometry3D triangleMesh = new MeshGeometry3D();
             mainGeometry.Geometry = triangleMesh;
@@ -515,7 +515,7 @@ namespace AlarmCenter.PelleLia
             // Drops the hover lift back to z = 0 and keeps the X/Y pop-out. It rebuilds a plain
             // diffuse material from the first child of the MaterialGroup that MouseEnter
             // installed. This relies on Enter having run first.
-            pieSlice.Transform = new TranslateTransform3D(pieSlice.Transform.Value.OffsetX, pieSlice.Transform.Value.OffsetY, 0);
+            pieSlice.SetCurrentValue(ModelUIElement3D.TransformProperty, new TranslateTransform3D(pieSlice.Transform.Value.OffsetX, pieSlice.Transform.Value.OffsetY, 0));
             MaterialGroup Mygroup = ((GeometryModel3D)pieSlice.Model).Material as MaterialGroup;
             //鼠标离开时恢复原材质
             DiffuseMaterial Mytre = new DiffuseMaterial(((DiffuseMaterial)Mygroup.Children[0]).Brush);
@@ -529,8 +529,8 @@ namespace AlarmCenter.PelleLia
             ModelUIElement3D pieSlice = sender as ModelUIElement3D;
             // Lifts the slice 3 units toward +Z and wraps its brush in diffuse, white specular and
             // emissive materials. MouseLeave and MouseDown expect the diffuse material to stay at
-            // Children[0].
-            pieSlice.Transform = new TranslateTransform3D(pieSlice.Transform.Value.OffsetX, pieSlice.Transform.Value.OffsetY, 3);
+            // Children[0]. The lift is set as the current value, so the PopOutDistance binding stays.
+            pieSlice.SetCurrentValue(ModelUIElement3D.TransformProperty, new TranslateTransform3D(pieSlice.Transform.Value.OffsetX, pieSlice.Transform.Value.OffsetY, 3));
             MaterialGroup material = new MaterialGroup();
             material.Children.Add(new DiffuseMaterial((((GeometryModel3D)pieSlice.Model).Material as DiffuseMaterial).Brush));
             material.Children.Add(new SpecularMaterial(Brushes.White, 10));

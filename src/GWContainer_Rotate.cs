@@ -46,6 +46,7 @@ namespace AlarmCenter.PelleLia
                 GWControlStatic.BindingBrireraExpression(ctrl, ctrl.RotateExpression, RotateExpressionProperty);
                 ctrl.RotateExpr.Expression = ctrl.RotateExpression;
                 ctrl.RotateExpr.Evaluate();
+                if (ctrl.IsLoaded) ctrl.InitRotatePropertiesWhenFirstLoaded();
             }
         }
 
@@ -101,7 +102,7 @@ namespace AlarmCenter.PelleLia
             if (ctrl != null)
             {
                 GWControlStatic.BindingBrireraExpression(ctrl, ctrl.RotationSpeedExpression, RotationSpeedExpressionProperty);
-                ctrl.RotateSpeedExpr.Expression = arg.NewValue.ToString();
+                ctrl.RotateSpeedExpr.Expression = ctrl.RotationSpeedExpression;
                 ctrl.RotateSpeedExpr.Evaluate();
             }
         }
@@ -498,7 +499,7 @@ namespace AlarmCenter.PelleLia
                     {
                         // The storyboard is stopped before Begin, so the changed Duration and
                         // direction take effect from a fresh start.
-                        RotateStory.Stop();
+                        RotateStory.Stop(this);
                         //速度改变了，更新圈数
                         //计算速度
                         RotateAnimation.Duration = new Duration(TimeSpan.FromSeconds(1 / Math.Abs(RotationSpeed)));

@@ -47,6 +47,7 @@ namespace AlarmCenter.PelleLia
                 GWControlStatic.BindingBrireraExpression(container, container.RotateExpression, RotateExpressionProperty);
                 container.RotateExpr.Expression = container.RotateExpression;
                 container.RotateExpr.Evaluate();
+                if (container.IsLoaded) container.InitRotatePropertiesWhenFirstLoaded();
             }
         }
 
@@ -82,7 +83,7 @@ namespace AlarmCenter.PelleLia
             {
                 GWControlStatic.BindingBrireraExpression(container, container.RotationSpeedExpression, RotationSpeedExpressionProperty);
                 // The default "1.0" means one turn per second until an expression is set.
-                container.RotateSpeedExpr.Expression = arg.NewValue.ToString();
+                container.RotateSpeedExpr.Expression = container.RotationSpeedExpression;
                 container.RotateSpeedExpr.Evaluate();
             }
         }
@@ -266,8 +267,9 @@ namespace AlarmCenter.PelleLia
             if (sender is GWContainer_Rotate_Walk container)
             {
                 GWControlStatic.BindingBrireraExpression(container, container.WalkExpression, WalkExpressionProperty);
-                container.WalkExpr.Expression = arg.NewValue.ToString();
+                container.WalkExpr.Expression = container.WalkExpression;
                 container.WalkExpr.Evaluate();
+                if (container.IsLoaded) container.InitWalkPropertiesWhenFirstLoaded();
             }
         }
 
@@ -617,7 +619,7 @@ namespace AlarmCenter.PelleLia
                     // is therefore stopped and begun again.
                     if (RotateState)
                     {
-                        RotateStory.Stop();
+                        RotateStory.Stop(this);
                         // One turn lasts 1/|speed| seconds. For example, 0.5 turns per second
                         // gives a 2 second turn, and -2 gives 0.5 seconds with the angles running
                         // from end to start.

@@ -351,16 +351,23 @@ namespace AlarmCenter.PelleLia
 							if (DataCenter.DataCenter.ProxyIsOk)
 							{
 								// A plain SynchronizationContext posts to the thread pool, so
-								// SetParm1_1 runs off the UI thread and its failures are not
-								// caught by the catch below.
+								// SetParm1_1 runs off the UI thread; its failures are written to
+								// the log there, since the catch below does not see them.
 								SynchronizationContext context = new SynchronizationContext();
 								context.Post((object param) =>
 								{
-									DataCenter.DataCenter.proxy.SetParm1_1(eqpno,
-																	setno,
-																	null,
-																	DataCenter.DataCenter.LoginUser.UserName,
-																	isSetAnswer);
+									try
+									{
+										DataCenter.DataCenter.proxy.SetParm1_1(eqpno,
+																		setno,
+																		null,
+																		DataCenter.DataCenter.LoginUser.UserName,
+																		isSetAnswer);
+									}
+									catch (Exception ex)
+									{
+										DataCenter.DataCenter.WriteLogFile(General.GetExceptionInfo(ex), LogType.LERROR);
+									}
 								},
 								null);
 							}

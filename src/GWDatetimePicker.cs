@@ -47,6 +47,7 @@ namespace AlarmCenter.PelleLia
 			// use the template parts found here.
 			Initializ();
 			_blockManager = new BlockManager(this, FormatString);
+			Value = DateTime.Now;
 		}
 
 		private void Initializ()
@@ -222,8 +223,8 @@ namespace AlarmCenter.PelleLia
 		#region 依赖项属性
 
 		/// <summary>
-		/// The default is DateTime.Now captured once when this class loads, not at each
-		/// construction. The property binds two-way and pushes changes at once.
+		/// Each picker starts at the time it is created (set in the constructor). The property
+		/// binds two-way and pushes changes at once.
 		/// </summary>
 		public static readonly DependencyProperty ValueProperty =
 			DependencyProperty.Register("Value", typeof(DateTime?), typeof(GWDatetimePicker),
@@ -270,6 +271,9 @@ namespace AlarmCenter.PelleLia
 		private void _checkBox_Checked(object sender, RoutedEventArgs e)
 		{
 			_textBox.IsEnabled = Checked;
+			// Unchecking clears the value, so that a two-way binding's source gets null too.
+			if (!Checked)
+				SetCurrentValue(ValueProperty, null);
 		}
 
 		private void GWDatetimePicker_MouseWheel(object sender, MouseWheelEventArgs e)

@@ -201,8 +201,8 @@ namespace AlarmCenter.PelleLia
 
 
         /// <summary>
-        /// This is the only place the timer is started or stopped. The default is true and the
-        /// setter is private, so the paths flow only after a StopFlowExpression binding yields
+        /// The timer is started or stopped here, and on Loaded and Unloaded. The default is true
+        /// and the setter is private, so the paths flow only after a StopFlowExpression binding yields
         /// false. Without a StopFlowExpression the lines stay still.
         /// </summary>
         private static void OnIsStopFlowPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -211,12 +211,12 @@ namespace AlarmCenter.PelleLia
             if (ctrl != null)
             {
                 // True stops the timer and leaves the dash offset where it is. False restarts the
-                // ticks from that same offset.
+                // ticks from that same offset while the control is loaded.
                 if (ctrl.IsStopFlow)
                 {
                     ctrl.t.Stop();
                 }
-                else
+                else if (ctrl.IsLoaded)
                 {
                     ctrl.t.Start();
                 }
@@ -286,6 +286,8 @@ namespace AlarmCenter.PelleLia
             FlowDirectionExpr = new ExpressionEvaluation.ExpressionEval(!DesignerProperties.GetIsInDesignMode(this));
             StateExpr = new ExpressionEvaluation.ExpressionEval(!DesignerProperties.GetIsInDesignMode(this));
             Loaded += new RoutedEventHandler(GWFlowLine_Loaded);
+            // Unloaded stops the timer, which would otherwise tick on, and Loaded starts it again.
+            Unloaded += (sender, e) => t.Stop();
             // The interval is set from FlashTime's default of 500 ms. A FlashTime value set later
             // in XAML overrides it through OnFlashTimePropertyChanged.
             t.Interval = FlashTime;
@@ -370,7 +372,10 @@ namespace AlarmCenter.PelleLia
                     System.Windows.MessageBox.Show(ex.ToString());
                 }
             }
-
+            if (!IsStopFlow)
+            {
+                t.Start();
+            }
         }
 
         /// <summary>

@@ -25,12 +25,8 @@ namespace AlarmCenter.PelleLia
         public static readonly DependencyProperty StrokeForTrueProperty = DependencyProperty.Register("StrokeForTrue", typeof(Brush), typeof(GWLine), new UIPropertyMetadata(new SolidColorBrush(Colors.Red)));
 
         public static readonly DependencyProperty ValueExpressionProperty = DependencyProperty.Register("ValueExpression", typeof(string), typeof(GWLine), new UIPropertyMetadata(null, new PropertyChangedCallback(OnValueExpressionPropertyChanged)));
-        /// <summary>
-        /// The default value is null, but WPF rejects a null default for a float property, so
-        /// registering this property throws when the type is initialised.
-        /// </summary>
-        public static readonly DependencyProperty StartLengthProperty = DependencyProperty.Register("StartLength", typeof(float), typeof(GWLine), new UIPropertyMetadata(null));
-        public static readonly DependencyProperty EndLengthProperty = DependencyProperty.Register("EndLength", typeof(float), typeof(GWLine), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty StartLengthProperty = DependencyProperty.Register("StartLength", typeof(float), typeof(GWLine), new UIPropertyMetadata(0f));
+        public static readonly DependencyProperty EndLengthProperty = DependencyProperty.Register("EndLength", typeof(float), typeof(GWLine), new UIPropertyMetadata(0f));
         private ExpressionEvaluation.ExpressionEval ValueExpr;
 
         /// <summary>
@@ -383,6 +379,7 @@ namespace AlarmCenter.PelleLia
                 }
                 
             }
+            if (pc.Count == 0) return false;
 
             // The start value is handled separately because the segment search below excludes
             // distance 0 (it requires dbDistance > dbs[i]).

@@ -137,7 +137,7 @@ namespace AlarmCenter.PelleLia
         #region IsEditMode
         public static readonly DependencyProperty IsEditModeProperty =
                 DependencyProperty.Register("IsEditMode", typeof(bool),
-                typeof(GWZiChanWindow), new UIPropertyMetadata(true));
+                typeof(GWZiChanControl), new UIPropertyMetadata(true));
         /// <summary>
         /// 资产信息是否处于可编辑状态
         /// </summary>
@@ -192,7 +192,7 @@ namespace AlarmCenter.PelleLia
 
                 // The close button and title-bar dragging are enabled only when the direct logical
                 // parent is a GWZiChanWindow.
-                if (this.Parent.GetType() == typeof(GWZiChanWindow))
+                if (this.Parent is GWZiChanWindow)
                 {
                     Button btnClose = this.GetTemplateChild("btnClose") as Button;
                     btnClose.Visibility = Visibility.Visible;
