@@ -46,8 +46,8 @@ namespace AlarmCenter.PelleLia
 			// The template must be applied first, because BlockManager and the property accessors
 			// use the template parts found here.
 			Initializ();
-			_blockManager = new BlockManager(this, FormatString);
 			Value = DateTime.Now;
+			_blockManager = new BlockManager(this, FormatString);
 		}
 
 		private void Initializ()
