@@ -202,8 +202,8 @@ namespace AlarmCenter.PelleLia
 
         /// <summary>
         /// The timer is started or stopped here, and on Loaded and Unloaded. The default is true
-        /// and the setter is private, so the paths flow only after a StopFlowExpression binding yields
-        /// false. Without a StopFlowExpression the lines stay still.
+        /// and the setter is private, so the paths flow only after a StopFlowExpression binding
+        /// yields false. Without a StopFlowExpression the lines stay still.
         /// </summary>
         private static void OnIsStopFlowPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
