@@ -45,12 +45,12 @@ namespace AlarmCenter.PelleLia
 		{
 			// The template must be applied first, because BlockManager and the property accessors
 			// use the template parts found here.
-			Initializ();
+			Initialize();
 			Value = DateTime.Now;
 			_blockManager = new BlockManager(this, FormatString);
 		}
 
-		private void Initializ()
+		private void Initialize()
 		{
 			Template = GetTemplate();
 			ApplyTemplate();
@@ -302,11 +302,11 @@ namespace AlarmCenter.PelleLia
 				_blockManager.Change(1, true);
 			else if (e.Key == Key.Down)
 				_blockManager.Change(-1, true);
-			// Key values 34 to 43 are D0 to D9, so c-34 is the digit typed. Number-pad keys are
-			// not handled.
-			if (c >= 34 && c <= (34 + 9))
+			// D0 to D9 are consecutive key values, so c - D0 is the digit typed. Number-pad keys
+			// are not handled.
+			if (c >= (byte)Key.D0 && c <= (byte)Key.D9)
 			{
-				_blockManager.ChangeValue(c - 34);
+				_blockManager.ChangeValue(c - (byte)Key.D0);
 			}
 			// Every key except Tab is swallowed, so the read-only text box changes only through
 			// the block manager and focus can still move.

@@ -116,7 +116,7 @@ namespace AlarmCenter.PelleLia
         [Description("StateExpression为假的路径颜色画刷。"), Category("AlarmCenter Properties")]
         public Brush StrokeForFalse
         {
-            get { return (System.Windows.Media.Brush)GetValue(StrokeForFalseProperty); }
+            get { return (Brush)GetValue(StrokeForFalseProperty); }
             set { SetValue(StrokeForFalseProperty, value); }
         }
 
@@ -272,7 +272,7 @@ namespace AlarmCenter.PelleLia
         public List<Path> ps = new List<Path>();
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread. For that
-        /// reason theout marshals all Path and dependency property access through the Dispatcher.
+        /// reason t_Elapsed marshals all Path and dependency property access through the Dispatcher.
         /// </summary>
         private System.Timers.Timer t = new System.Timers.Timer();
 
@@ -293,14 +293,14 @@ namespace AlarmCenter.PelleLia
             t.Interval = FlashTime;
             // AutoReset keeps the timer ticking until IsStopFlow stops it.
             t.AutoReset = true;
-            t.Elapsed += new ElapsedEventHandler(theout);
+            t.Elapsed += new ElapsedEventHandler(t_Elapsed);
         }
 
         /// <summary>
         /// Each tick shifts the dash pattern of every path by FlowSpanLength. With 1 px every 500
         /// ms, the dashes creep 2 px per second.
         /// </summary>
-        private void theout(object source, ElapsedEventArgs e)
+        private void t_Elapsed(object source, ElapsedEventArgs e)
         {
             // Returns before the Loaded handler has collected any paths, so ticks do no work until
             // then.
