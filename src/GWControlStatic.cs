@@ -31,35 +31,35 @@ namespace AlarmCenter.PelleLia
 
         static void BindBrireraNoi(FrameworkElement gwControl, string strExpression, DependencyProperty dp, RelativeSource rs)
         {
-            Binding multiBinding = new Binding("NoList");
-            multiBinding.RelativeSource = rs;
-            multiBinding.Mode = BindingMode.OneTime;
-            multiBinding.Converter = new BrireraNiConverter();
-            multiBinding.ConverterParameter = strExpression;
-            gwControl.SetBinding(dp, multiBinding);
+            Binding binding = new Binding("NoList");
+            binding.RelativeSource = rs;
+            binding.Mode = BindingMode.OneTime;
+            binding.Converter = new BrireraNiConverter();
+            binding.ConverterParameter = strExpression;
+            gwControl.SetBinding(dp, binding);
         }
         static void BindBrireraTxi(FrameworkElement gwControl, string strExpression, DependencyProperty dp, RelativeSource rs)
         {
-            Binding multiBinding = new Binding("TxList");
-            multiBinding.RelativeSource = rs;
-            multiBinding.Mode = BindingMode.OneTime;
-            multiBinding.Converter = new BrireraTiConverter();
-            multiBinding.ConverterParameter = strExpression;
-            gwControl.SetBinding(dp, multiBinding);
+            Binding binding = new Binding("TxList");
+            binding.RelativeSource = rs;
+            binding.Mode = BindingMode.OneTime;
+            binding.Converter = new BrireraTiConverter();
+            binding.ConverterParameter = strExpression;
+            gwControl.SetBinding(dp, binding);
         }
         static void BindBrireraEquipNo_Ni(FrameworkElement gwControl, string strExpression, DependencyProperty dp, RelativeSource rs)
         {
-            Binding multiBinding = new Binding("EquipNo");
-            multiBinding.RelativeSource = rs;
-            multiBinding.Mode = BindingMode.OneTime;
+            Binding equipNoBinding = new Binding("EquipNo");
+            equipNoBinding.RelativeSource = rs;
+            equipNoBinding.Mode = BindingMode.OneTime;
 
-            Binding binding2 = new Binding("NoList");
-            binding2.RelativeSource = rs;
-            binding2.Mode = BindingMode.OneTime;
+            Binding noListBinding = new Binding("NoList");
+            noListBinding.RelativeSource = rs;
+            noListBinding.Mode = BindingMode.OneTime;
 
             MultiBinding mb = new MultiBinding();
-            mb.Bindings.Add(multiBinding);
-            mb.Bindings.Add(binding2);
+            mb.Bindings.Add(equipNoBinding);
+            mb.Bindings.Add(noListBinding);
             mb.Converter = new BrireraEquipNo_NiConverter();
             mb.ConverterParameter = strExpression;
             gwControl.SetBinding(dp, mb);
@@ -293,7 +293,7 @@ namespace AlarmCenter.PelleLia
 					// pair the user may not control shows a message and stops the loop, so any
 					// later pairs are not sent.
 					string[] strSet = clickCmd.Substring(2).Split('+');
-					bool needConfirm = false;
+					bool confirmed = false;
 					foreach (string list in strSet)
 					{
 						try
@@ -329,10 +329,9 @@ namespace AlarmCenter.PelleLia
 									}
 								}
 							}
-							// Despite its name, needConfirm becomes true once the operator has
-							// confirmed, so a multi-setting command asks only once. Cancel stops
-							// all remaining settings.
-							if (!needConfirm)
+							// Once the operator has confirmed, a multi-setting command asks no more.
+							// Cancel stops all remaining settings.
+							if (!confirmed)
 							{
 								if (isConfirmSet)
 								{
@@ -340,7 +339,7 @@ namespace AlarmCenter.PelleLia
 									DataCenter.DataCenter.ShowOKCancelDialog(msgconfirm);
 									if (DataCenter.DataCenter.myMessageBoxResult == System.Windows.MessageBoxResult.OK)
 									{
-										needConfirm = true;
+										confirmed = true;
 									}
 									else
 									{

@@ -175,9 +175,9 @@ namespace AlarmCenter.PelleLia
             string tooltip = parameter.ToString();
             // The loop ends when no "%T" is left, or when a "%T" has no closing '%' after it. In
             // that case the remaining text is returned unchanged.
-            while (tooltip.Contains("%T"))
+            while (tooltip.Contains(GWControlStatic.BrireraTi))
             {
-                int bk = tooltip.IndexOf("%T");
+                int bk = tooltip.IndexOf(GWControlStatic.BrireraTi);
                 int bk1 = tooltip.IndexOf('%', bk + 1);
                 if (bk1 == -1)
                 {
@@ -188,7 +188,7 @@ namespace AlarmCenter.PelleLia
                 int bh;
                 // Substring(1) drops the 'T' and leaves the digits. If they do not parse, bh is 0,
                 // index is -1, the placeholder becomes empty and a log entry is written.
-                int.TryParse(strSplit[1].Substring("%T".Length - 1), out bh);
+                int.TryParse(strSplit[1].Substring(GWControlStatic.BrireraTi.Length - 1), out bh);
                 int index = bh - 1;
                 string text = string.Empty;
                 if (index < mLstTxList.Length && index >= 0)
@@ -223,7 +223,7 @@ namespace AlarmCenter.PelleLia
         public object Convert(object[] values, Type targetType,
             object parameter, System.Globalization.CultureInfo culture)
         {
-            int address = (int)values[0];
+            int equipNo = (int)values[0];
 
             System.Windows.Media.Int32Collection myNiCollection = new System.Windows.Media.Int32Collection();
             if (values[1] != null)
@@ -237,9 +237,9 @@ namespace AlarmCenter.PelleLia
             }
 
             string tip = parameter.ToString();
-            if (address != -1)
+            if (equipNo != -1)
             {
-                tip = tip.Replace("%EquipNo%", address.ToString());
+                tip = tip.Replace(GWControlStatic.BrireraEquipNo, equipNo.ToString());
             }
             if (myNiCollection != null)
             {

@@ -57,14 +57,14 @@ namespace AlarmCenter.PelleLia
         private static void OnStateExpressionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             //重新绑定刷新数据
-            GWLine rectangle = d as GWLine;
+            GWLine line = d as GWLine;
             // Same reference-equality check as in GWRectangle; reassigning an equal string still
             // re-evaluates.
-            if (rectangle != null && e.NewValue != e.OldValue)
+            if (line != null && e.NewValue != e.OldValue)
             {
-                GWControlStatic.BindingBrireraExpression(rectangle, rectangle.StateExpression, GWLine.StateExpressionProperty);
-                rectangle.StateExpr.Expression = rectangle.StateExpression;
-                rectangle.StateExpr.Evaluate();
+                GWControlStatic.BindingBrireraExpression(line, line.StateExpression, GWLine.StateExpressionProperty);
+                line.StateExpr.Expression = line.StateExpression;
+                line.StateExpr.Evaluate();
             }
         }
 
@@ -83,14 +83,14 @@ namespace AlarmCenter.PelleLia
         private static void OnValueExpressionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             //重新绑定刷新数据
-            GWLine rectangle = d as GWLine;
+            GWLine line = d as GWLine;
             // Updates ValueExpr in place; the ball bindings made at Loaded keep following its
             // Result.
-            if (rectangle != null && e.NewValue != e.OldValue)
+            if (line != null && e.NewValue != e.OldValue)
             {
-                GWControlStatic.BindingBrireraExpression(rectangle, rectangle.ValueExpression, GWLine.ValueExpressionProperty);
-                rectangle.ValueExpr.Expression = rectangle.ValueExpression;
-                rectangle.ValueExpr.Evaluate();
+                GWControlStatic.BindingBrireraExpression(line, line.ValueExpression, GWLine.ValueExpressionProperty);
+                line.ValueExpr.Expression = line.ValueExpression;
+                line.ValueExpr.Evaluate();
             }
         }
 
@@ -423,8 +423,7 @@ namespace AlarmCenter.PelleLia
                         // The segment direction is scaled to the leftover length; for example, 0.5
                         // along the segment (3,4) to (3,10) gives the point (3,4.5).
                         v = Vector.Multiply(temp / v.Length, v);
-                        Point PointTemp = Vector.Add(v, pc[i]);
-                        AlarmPoint = new Point(PointTemp.X, PointTemp.Y);
+                        AlarmPoint = Vector.Add(v, pc[i]);
                     }
                     return true;
                 }
