@@ -79,8 +79,7 @@ namespace AlarmCenter.PelleLia
             // is set; 0 is sent for a wParam or lParam that was not given.
             if (msg != null || wParam != null || lParam != null)
             {
-                IntPtr res = SendMessage(wnd, (int)msg, new IntPtr(wParam ?? 0), new IntPtr(lParam ?? 0));
-                long lres = res.ToInt64();
+                SendMessage(wnd, (int)msg, new IntPtr(wParam ?? 0), new IntPtr(lParam ?? 0));
             }
         }
 

@@ -241,8 +241,7 @@ namespace AlarmCenter.PelleLia
         {
             try
             {
-                double d = Convert.ToDouble(value);
-                return d;
+                return Convert.ToDouble(value);
             }
             catch (SystemException)
             {

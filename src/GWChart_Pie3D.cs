@@ -518,8 +518,8 @@ namespace AlarmCenter.PelleLia
             pieSlice.SetCurrentValue(ModelUIElement3D.TransformProperty, new TranslateTransform3D(pieSlice.Transform.Value.OffsetX, pieSlice.Transform.Value.OffsetY, 0));
             MaterialGroup Mygroup = ((GeometryModel3D)pieSlice.Model).Material as MaterialGroup;
             //鼠标离开时恢复原材质
-            DiffuseMaterial Mytre = new DiffuseMaterial(((DiffuseMaterial)Mygroup.Children[0]).Brush);
-            ((GeometryModel3D)pieSlice.Model).Material = Mytre;
+            DiffuseMaterial diffuse = new DiffuseMaterial(((DiffuseMaterial)Mygroup.Children[0]).Brush);
+            ((GeometryModel3D)pieSlice.Model).Material = diffuse;
 
         }
 
@@ -548,10 +548,10 @@ namespace AlarmCenter.PelleLia
             if (pieSlice.Transform.Value.OffsetZ == 3)
             {
                 pieSlice.Transform = new TranslateTransform3D(pieSlice.Transform.Value.OffsetX, pieSlice.Transform.Value.OffsetY, 0);
-                MaterialGroup MyChrome = (((GeometryModel3D)pieSlice.Model).Material as MaterialGroup);
-                DiffuseMaterial MyBrush = new DiffuseMaterial(((DiffuseMaterial)MyChrome.Children[0]).Brush);
+                MaterialGroup Mygroup = ((GeometryModel3D)pieSlice.Model).Material as MaterialGroup;
+                DiffuseMaterial diffuse = new DiffuseMaterial(((DiffuseMaterial)Mygroup.Children[0]).Brush);
                 //点击取消时
-                ((GeometryModel3D)pieSlice.Model).Material = MyBrush;
+                ((GeometryModel3D)pieSlice.Model).Material = diffuse;
 
             }
             else
@@ -580,8 +580,7 @@ namespace AlarmCenter.PelleLia
             {
                 // Any conversion failure, such as a non-numeric result, becomes 0. PercentA then
                 // draws as an empty slice.
-                double ResultValue = Convert.ToDouble(value);
-                return ResultValue;
+                return Convert.ToDouble(value);
             }
             catch (System.SystemException)
             {

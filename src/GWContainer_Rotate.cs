@@ -30,7 +30,7 @@ namespace AlarmCenter.PelleLia
 
         public static readonly DependencyProperty RotateExpressionProperty =
             DependencyProperty.Register("RotateExpression", typeof(string), typeof(GWContainer_Rotate),
-            new PropertyMetadata((null), new PropertyChangedCallback(OnRotateExpressionChanged)));
+            new PropertyMetadata(null, new PropertyChangedCallback(OnRotateExpressionChanged)));
 
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace AlarmCenter.PelleLia
         /// </summary>
         public static readonly DependencyProperty RotationSpeedExpressionProperty =
             DependencyProperty.Register("RotationSpeedExpression", typeof(string), typeof(GWContainer_Rotate),
-            new PropertyMetadata(("1.0"), new PropertyChangedCallback(OnRotationSpeedExpressionChanged)));
+            new PropertyMetadata("1.0", new PropertyChangedCallback(OnRotationSpeedExpressionChanged)));
 
         private static void OnRotationSpeedExpressionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {

@@ -26,7 +26,7 @@ namespace AlarmCenter.PelleLia
         /// 控件的设置旋转表达式。
         /// </summary>
         public static readonly DependencyProperty RotateExpressionProperty = DependencyProperty.Register("RotateExpression", typeof(string),
-            typeof(GWContainer_Rotate_Walk), new PropertyMetadata((String)null, OnRotateExpressionChanged));
+            typeof(GWContainer_Rotate_Walk), new PropertyMetadata(null, OnRotateExpressionChanged));
 
         [Description("是否旋转表达式,Ture旋转False停止旋转；在设备模版中支持%EquipNo%占位符")]
         [Category("AlarmCenter 旋转属性")]
@@ -101,7 +101,7 @@ namespace AlarmCenter.PelleLia
         /// 控件的旋转速度。
         /// </summary>
         public static readonly DependencyProperty RotationSpeedProperty =
-            DependencyProperty.Register("RotationSpeed", typeof(double), typeof(GWContainer_Rotate_Walk), new PropertyMetadata((double)0.0, OnRotationSpeedChanged));
+            DependencyProperty.Register("RotationSpeed", typeof(double), typeof(GWContainer_Rotate_Walk), new PropertyMetadata(0.0, OnRotationSpeedChanged));
 
         private static void OnRotationSpeedChanged(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
@@ -152,7 +152,7 @@ namespace AlarmCenter.PelleLia
         /// 控件的旋转是否自动往返。
         /// </summary>
         public static readonly DependencyProperty RotateAutoReverseProperty =
-            DependencyProperty.Register("RotateAutoReverse", typeof(bool), typeof(GWContainer_Rotate_Walk), new FrameworkPropertyMetadata((bool)false));
+            DependencyProperty.Register("RotateAutoReverse", typeof(bool), typeof(GWContainer_Rotate_Walk), new FrameworkPropertyMetadata(false));
 
         [Description("旋转角度是否自动往返，默认为否。")]
         [Category("AlarmCenter 旋转属性")]
@@ -182,7 +182,7 @@ namespace AlarmCenter.PelleLia
         /// 控件的旋转正反转是否都执行。
         /// </summary>
         public static readonly DependencyProperty RotateBothStateProperty =
-            DependencyProperty.Register("RotateBothState", typeof(bool), typeof(GWContainer_Rotate_Walk), new FrameworkPropertyMetadata((bool)false));
+            DependencyProperty.Register("RotateBothState", typeof(bool), typeof(GWContainer_Rotate_Walk), new FrameworkPropertyMetadata(false));
 
         [Description("是否当旋转表达式结果为真、假时，都进行旋转，但为假时为反向旋转；默认为否。")]
         [Category("AlarmCenter 旋转属性")]
@@ -242,7 +242,6 @@ namespace AlarmCenter.PelleLia
                 // resolves in the name scope of this control, and when no element matches,
                 // WalkPath stays null.
                 container.SetBinding(WalkPathProperty, binding);
-                object obj = (container.Parent as FrameworkElement)?.FindName(container.PathName);
             }
         }
 
@@ -365,7 +364,7 @@ namespace AlarmCenter.PelleLia
         /// 控件的行走是否自动往返。
         /// </summary>
         public static readonly DependencyProperty WalkAutoReverseProperty =
-            DependencyProperty.Register("WalkAutoReverse", typeof(bool), typeof(GWContainer_Rotate_Walk), new FrameworkPropertyMetadata((bool)false));
+            DependencyProperty.Register("WalkAutoReverse", typeof(bool), typeof(GWContainer_Rotate_Walk), new FrameworkPropertyMetadata(false));
 
         [Description("行走是否自动往返，默认为否。")]
         [Category("AlarmCenter 路径行走属性")]
@@ -736,8 +735,7 @@ namespace AlarmCenter.PelleLia
         {
             try
             {
-                double Result = System.Convert.ToDouble(value);
-                return Result;
+                return System.Convert.ToDouble(value);
             }
             catch (SystemException)
             {

@@ -159,7 +159,7 @@ namespace AlarmCenter.PelleLia
         // The DependencyProperty. 
         public static readonly DependencyProperty Popup_EquipNoProperty =
             DependencyProperty.Register("Popup_EquipNo", typeof(int), typeof(GWControlBase),
-            new PropertyMetadata((int)-1)
+            new PropertyMetadata(-1)
         );
 
         [Description("文本集合，各文本之间由英文“,”隔开；在设备模板中用占位符%Ti%表示，i从1开始表示第一个文本。")]

@@ -262,8 +262,7 @@ namespace AlarmCenter.PelleLia
         {
             
                 
-                string str1 = value.ToString();
-                string PicID = string.Format("{0}",str1);
+                string PicID = value.ToString();
                 try
                 {
                     byte[] bs = DataCenter.DataCenter.proxy.GetImageFromSvr(PicID);

@@ -454,12 +454,12 @@ namespace AlarmCenter.PelleLia
         {
             try
             {
-                string str1 = value.ToString();
-                string str2 = parameter.ToString();
+                string valueText = value.ToString();
+                string convertedValues = parameter.ToString();
                 Dictionary<string, string> binds = new Dictionary<string, string>();
                 // Example: "0/通讯故障+1/通讯正常+2/有报警+其它状态" splits into 7 parts, giving the pairs
                 // (0,通讯故障), (1,通讯正常), (2,有报警), with 其它状态 left over.
-                string[] ss = str2.Split("/+".ToCharArray());
+                string[] ss = convertedValues.Split("/+".ToCharArray());
                 // Parts are paired in order, so a key or text that itself contains '/' or '+'
                 // shifts every pair after it.
                 for (int i = 0; i < ss.Length / 2; i++)
@@ -472,11 +472,11 @@ namespace AlarmCenter.PelleLia
                 if (ss.Length % 2 == 1)
                     binds.Add("GWDefaultConvertValue", ss[ss.Length - 1]);
                 else
-                    binds.Add("GWDefaultConvertValue", str1);
+                    binds.Add("GWDefaultConvertValue", valueText);
 
                 // Keys are compared as exact strings. A result of "1.0" does not match key "1".
-                if (binds.ContainsKey(str1))
-                    return binds[str1];
+                if (binds.ContainsKey(valueText))
+                    return binds[valueText];
                 else
                     return binds["GWDefaultConvertValue"];
             }
